@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="SyraFen.Document_submit2" %>
