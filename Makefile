@@ -1,7 +1,7 @@
 DLL = src/bin/Document_submit2.dll
 
 $(DLL): src/*.cs stubs/*.cs
-	mkdir -p src/bin
+	mkdir -p $(@D)
 	mcs -t:library -out:$@ -r:System.Web -r:System.Web.Services -r:System.Security -r:System.Configuration $^
 
 start: $(DLL)

@@ -27,20 +27,21 @@ class Tests
 		}
 	}
 
-	// posts sent, signed as if it were signed (null: unsigned)
+	// posts sent, the body signed over signed (null: unsigned)
 	static string Post(string signed, string sent) {
 		X509Certificate2 cert = new X509Certificate2("tests/test.p12", "test");
 		XmlDocument doc = new XmlDocument();
 		doc.LoadXml("<Envelope xmlns='http://schemas.xmlsoap.org/soap/envelope/'><Header><Security xmlns='http://schemas.xmlsoap.org/ws/2002/07/secext'><BinarySecurityToken>"
 			+ Convert.ToBase64String(cert.RawData) + "</BinarySecurityToken></Security></Header><Body Id='b'><Submit xmlns='" + Ns + "'><xml_document/></Submit></Body></Envelope>");
 		XmlNode document = doc.GetElementsByTagName("xml_document")[0];
-		document.InnerText = signed;
-		SignedXml signature = new SignedXml(doc);
-		signature.SigningKey = cert.PrivateKey;
-		signature.AddReference(new Reference("#b"));
-		signature.ComputeSignature();
-		if (signed != null)
+		if (signed != null) {
+			document.InnerText = signed;
+			SignedXml signature = new SignedXml(doc);
+			signature.SigningKey = cert.PrivateKey;
+			signature.AddReference(new Reference("#b"));
+			signature.ComputeSignature();
 			doc.GetElementsByTagName("Security")[0].AppendChild(signature.GetXml());
+		}
 		document.InnerText = sent;
 		return Send(doc.OuterXml);
 	}
